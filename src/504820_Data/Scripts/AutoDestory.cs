@@ -1,0 +1,16 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+public class AutoDestory : MonoBehaviour
+{
+    public float destorytime = 3f;
+    void Start()
+    {
+        StartCoroutine(PointsCount());
+    }
+    IEnumerator PointsCount()
+    {
+        yield return new WaitForSeconds(destorytime);
+        Destroy(this.gameObject);
+    }
+}

@@ -1,0 +1,49 @@
+using UnityEngine;
+
+public class MissionOpen : MonoBehaviour
+{
+    public static int AitaNumber;
+    [Header("项目")]
+    public Animator CGani;//CG
+    public GameObject selectPanel;//选女仆面板
+    public GameObject talkPanel;//对话面板
+    public GameObject TriggerEnters;
+
+    [Header("aita列表")]
+    public GameObject[] aitas;
+
+    //---------------控制楼层--------------
+    public int floors;
+
+    public static bool touchAble;//CG通告
+
+    public void Act(int a)//选择aita（序号起始： 0 红色兔子 1 衬衫 2 追踪 3 物质 4 女仆）
+    {
+        selectPanel.SetActive(false);
+
+        CSVPlayer.useFilterMode = true; //启用过滤模式
+        CSVPlayer.filterValue = a + 1; //只加载以 a+1 开头的行
+
+
+        AitaNumber = a;//aita序号（起始： 0 红色兔子 1 衬衫 2 追踪 3 物质 4 女仆）
+        CGani.SetInteger("AitaNum", AitaNumber);
+        CGani.SetBool("fast", false);
+        touchAble = true;
+        TriggerEnters.SetActive(false);
+        talkPanel.SetActive(true);
+    }
+
+    void OnEnable()
+    {
+        bool bool1 = SceneSwitchManager.Instance.GetSwitch(5, 0);
+        bool bool2 = SceneSwitchManager.Instance.GetSwitch(5, 1);
+        bool bool3 = SceneSwitchManager.Instance.GetSwitch(5, 2);
+        bool bool4 = SceneSwitchManager.Instance.GetSwitch(5, 3);
+        bool bool5 = SceneSwitchManager.Instance.GetSwitch(5, 4);
+        aitas[0].SetActive(bool1);
+        aitas[1].SetActive(bool2);
+        aitas[2].SetActive(bool3);
+        aitas[3].SetActive(bool4);
+        aitas[4].SetActive(bool5);
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CGTeleports : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

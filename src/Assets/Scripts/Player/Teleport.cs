@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class TeleportData
+{
+    public static string targetEmptyObjectName;
+}
