@@ -5,7 +5,7 @@ using UnityEngine;
 /// 游戏设置数据结构
 /// </summary>
 [Serializable]
-public class GameSettingsData
+public partial class GameSettingsData
 {
     public bool fullscreen;        // 全屏状态
     public bool SafeMode;

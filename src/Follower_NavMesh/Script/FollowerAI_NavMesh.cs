@@ -56,7 +56,7 @@ public class FollowerAI_NavMesh : MonoBehaviour
 
     protected enum State
     {
-        Move, Follow, Skill, Talk, Interact
+        Move, Follow, Skill, Talk, Interact, Idle
     }
 
     protected virtual void Start()

@@ -34,9 +34,9 @@ public class AutoSaveManager : MonoBehaviour
             }
 
             // 2. 保存玩家等级
-            if (PlayerStats.Instance != null)
+            if (PlayLevel.Instance != null)
             {
-                data.playerLevel = PlayerStats.Instance.level;
+                data.playerLevel = PlayLevel.Instance.level;
             }
 
             // 3. 保存当前场景名称

@@ -3,14 +3,9 @@ using System;
 using System.IO;
 
 // 设置数据类
-[Serializable]
-public class GameSettingsData
+public partial class GameSettingsData
 {
     public int language = 0;            // 默认中文
-    public float sfx1Vol = 1f;          // 音效1音量
-    public float sfx2Vol = 1f;          // 音效2音量
-    public float sfx3Vol = 1f;          // 音效3音量
-    public float musicVol = 1f;         // 音乐音量
 }
 
 public static class SettingsStorage
