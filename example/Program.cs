@@ -48,7 +48,7 @@ public static class Program
             case "send": Named(a[1]).SendMessage(a[2], a.Length > 3 ? string.Join(" ", a.Skip(3)) : null); break;
             case "button": (Named(a[1]).GetComponent<Button>() ?? throw new ArgumentException(a[1] + " has no Button")).onClick.Invoke(); break;
             case "scene": SceneManager.LoadScene(a[1]); break;
-            case "show": Show(Named(a[1])); return;
+            case "show": Show(Named(string.Join(" ", a.Skip(1)))); return;
             default: throw new ArgumentException("unknown command " + a[0]);
         }
         EngineHost.RunFrame();

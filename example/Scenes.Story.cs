@@ -63,6 +63,9 @@ public static partial class Scenes
             b.EnterObjects = new[] { Make("EnterObject0", active: false), Make("EnterObject1", active: false) };
             b.destorytime = 1f;
         });
+        // timed removal: a warning sign (AutoDestory) and a teleport effect (teleDestroy)
+        Add<AutoDestory>(Make("BossWarning"), a => a.destorytime = 2f);
+        Add<teleDestroy>(MakeAt("TeleEffect", 0f, -4f), t => t.times = 1f);
     }
 
     // CGgame / CGgallery: the reader with one story file per language, the eight CG animators and the panel.

@@ -99,10 +99,6 @@ public class SceneSwitchManager : MonoBehaviour
     /// </summary>
     public void Del()
     {
-        if (Instance == this)
-        {
-            Instance = null;
-        }
         Destroy(gameObject);
     }
 }

@@ -25,12 +25,13 @@ public class JieAita : FollowerAI_NavMesh
     {
         float distToPlayer = Vector3.Distance(transform.position, player.position);
 
-        if (distToPlayer <= huntStartDistance )
+        if (distToPlayer <= huntStartDistance && nearestEnemy != null)
         {
             if (!isHunting)
             {
                 isHunting = true;
                 isExecutingCustomBehavior = true;
+                agent.isStopped = false;
             }
         }
         else

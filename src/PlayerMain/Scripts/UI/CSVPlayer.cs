@@ -187,6 +187,7 @@ public class CSVPlayer : MonoBehaviour
 
     private IEnumerator PlayTexts()//播放文本
     {
+        yield return null; // 等 CSVLineAudioHelper 的 OnEnable 订阅后再播第一行
         while (currentLineIndex < linesData.Count)
         {
             var line = linesData[currentLineIndex];

@@ -98,6 +98,7 @@ public class ShirtAita : FollowerAI_NavMesh
 
                     enemyActionState = EnemyActionState.ShowingExpression;
                     enemyActionTimer = expressionDuration;
+                    ShowExpression();
                 }
                 break;
             case EnemyActionState.ShowingExpression:
