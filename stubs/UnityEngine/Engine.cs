@@ -69,7 +69,7 @@ namespace UnityEngine
             builders.Clear(); touching.Clear();
             active = new SceneData("Untitled"); persistent = new SceneData("DontDestroyOnLoad");
             building = false; time = unscaledTime = 0; frame = 0;
-            Time.timeScale = 1f; Time.deltaTime = Time.unscaledDeltaTime = 0f;
+            Time.timeScale = 1f; Time.deltaTime = 0f;
             Input.axes.Clear(); Input.current.Clear(); Array.Clear(Input.down);
             Screen.fullScreen = false;
             EventSystems.EventSystem.current = null;
@@ -385,7 +385,6 @@ namespace UnityEngine
         internal static void Frame()
         {
             frame++;
-            Time.unscaledDeltaTime = EngineHost.FrameTime;
             Time.deltaTime = EngineHost.FrameTime * Time.timeScale;
             time += Time.deltaTime;
             unscaledTime += EngineHost.FrameTime;

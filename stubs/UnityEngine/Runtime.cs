@@ -15,13 +15,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float time => (float)Engine.time;
-        public static float unscaledTime => (float)Engine.unscaledTime;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedDeltaTime => EngineHost.FrameTime;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount => Engine.frame;
     }
 
     public static class Debug
@@ -140,11 +135,8 @@ namespace UnityEngine
         internal static readonly bool[] down = new bool[3];
         internal static readonly List<Touch> current = new List<Touch>();
         public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         public static bool GetMouseButtonDown(int button) => button >= 0 && button < down.Length && down[button];
         public static Touch[] touches => current.ToArray();
-        public static int touchCount => current.Count;
-        public static Touch GetTouch(int index) => current[index];
     }
 
     public static class Gizmos
@@ -178,15 +170,13 @@ namespace UnityEngine
     // ---------- renderers, animation, audio ----------
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Bounds bounds => new Bounds(transform.position, new Vector3(Mathf.Abs(transform.localScale.x), Mathf.Abs(transform.localScale.y), Mathf.Abs(transform.localScale.z)));
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public bool flipX, flipY;
-        public Color color = Color.white;
+        public bool flipX;
     }
 
     public class Animator : Behaviour
@@ -197,10 +187,7 @@ namespace UnityEngine
         public bool GetBool(string name) => values.TryGetValue(name, out object v) && v is bool b && b;
         public void SetInteger(string name, int value) => values[name] = value;
         public int GetInteger(string name) => values.TryGetValue(name, out object v) && v is int i ? i : 0;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetTrigger(string name) => values[name] = true;
-        public void ResetTrigger(string name) => values[name] = false;
     }
 
     public class AudioSource : Behaviour
@@ -213,8 +200,7 @@ namespace UnityEngine
         public AudioClip lastPlayed { get; private set; }
         public void Play() { isPlaying = clip != null; lastPlayed = clip; }
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1f);
-        public void PlayOneShot(AudioClip c, float volumeScale) { if (c != null) lastPlayed = c; }
+        public void PlayOneShot(AudioClip c) { if (c != null) lastPlayed = c; }
     }
 
     public class Camera : Behaviour { }

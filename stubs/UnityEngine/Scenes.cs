@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name;
         public bool isLoaded => data != null;
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects()
         {
             SceneData d = data;

@@ -35,7 +35,7 @@ namespace UnityEngine.UI
 {
     using UnityEngine.Events;
 
-    public class Graphic : MonoBehaviour { public Color color = Color.white; }
+    public class Graphic : MonoBehaviour { }
 
     public class Text : Graphic { public string text = ""; }
 
@@ -47,7 +47,7 @@ namespace UnityEngine.UI
         public float fillAmount = 1f;
     }
 
-    public class Selectable : MonoBehaviour { public bool interactable = true; }
+    public class Selectable : MonoBehaviour { }
 
     public class Button : Selectable
     {
