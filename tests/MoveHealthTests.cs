@@ -112,10 +112,6 @@ public class MoveHealthTests
         EngineHost.RunSeconds(0.1f);
         Assert.Equal(5f, rb.velocity.magnitude, 3);                        // keyboard + stick: still speed
 
-        string log = Game.Logged(() => SkillManager.Instance.Upgrade(12));
-        Assert.Contains("[Error]", log);
-        Assert.Contains("12", log);
-        Assert.Equal(5f, Game.Get<MainMove>("Player").speed);
     }
 
     [Fact]

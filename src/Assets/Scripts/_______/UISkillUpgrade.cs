@@ -73,7 +73,6 @@ public class UISkillUpgrade : MonoBehaviour
             button.onClick.AddListener(() =>
             {
                 SkillManager.Instance.Upgrade(index);
-                if (panel != null) panel.SetActive(false);
                 PlayLevel.Instance.OnLevelUpConfirmed();
             });
         }
