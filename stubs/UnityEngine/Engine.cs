@@ -114,8 +114,7 @@ namespace UnityEngine
             var ps = m.GetParameters();
             object arg = ps.Length == 0 ? null : value;
             if (ps.Length == 1 && arg is string s && ps[0].ParameterType != typeof(string))
-                arg = ps[0].ParameterType.IsEnum ? Enum.Parse(ps[0].ParameterType, s)
-                    : Convert.ChangeType(s, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+                arg = Convert.ChangeType(s, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
             try { m.Invoke(c, ps.Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             return true;

@@ -110,12 +110,6 @@ public static class SceneSwitchHelper
 {
     public static void ApplySwitchesToObjects(GameObject[] objects)
     {
-        if (objects == null) return;
-        if (SceneSwitchManager.Instance == null)
-        {
-            Debug.LogError("SceneSwitchManager 未找到");
-            return;
-        }
         for (int i = 0; i < objects.Length; i++)
         {
             if (objects[i] == null) continue;
