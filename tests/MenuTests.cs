@@ -126,6 +126,7 @@ public class MenuTests
         GameSettingsData saved = SettingsStorage.LoadSettings();
         Assert.Equal(new[] { 0.4f, 0.4f, 0.4f, 0.25f }, new[] { saved.sfx1Vol, saved.sfx2Vol, saved.sfx3Vol, saved.musicVol });
 
+        Send("Managers", "Setfull");   // its save keeps the volumes
         s[1].volume = 0.9f; s[3].volume = 0.9f;   // not saved: the next scene load restores the saved ones
         Game.Load("gallery");
         Assert.Equal(0.4f, s[1].volume);

@@ -59,6 +59,15 @@ public class GameSettingsManager : MonoBehaviour
     /// </summary>
     private void Save()
     {
+        // 保留 SoundManager 已写入的音量
+        GameSettingsData saved = SettingsStorage.LoadSettings();
+        if (saved != null)
+        {
+            currentData.sfx1Vol = saved.sfx1Vol;
+            currentData.sfx2Vol = saved.sfx2Vol;
+            currentData.sfx3Vol = saved.sfx3Vol;
+            currentData.musicVol = saved.musicVol;
+        }
         SettingsStorage.SaveSettings(currentData);
     }
 
