@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,25 +20,27 @@ public class CompanionTests
     static int Row(string line) => line.StartsWith("第") ? int.Parse(line.Substring(1, line.IndexOf('行') - 1)) : 0;
     static string Shown() => string.Concat(Enumerable.Range(0, 5).Select(i => F("Aita" + i).activeSelf ? 1 : 0));
     static void Restart(string name) { F(name).SetActive(false); F(name).SetActive(true); }
-    static void NoEnemies() { for (int i = 0; i < 3; i++) Object.Destroy(F("Enemy" + i)); }
+    static void NoEnemies() { for (int i = 0; i < 3; i++) if (F("Enemy" + i) is GameObject e) { e.SetActive(false); Object.Destroy(e); } }
     static void Until(System.Func<bool> done) { for (int f = 0; f < 50 && !done(); f++) EngineHost.RunFrame(); }
 
-    // Scene01, a savegame, these aitas on
-    static void Floor(bool seen, params int[] aitas)
+    // Scene01, a savegame, these aitas on, enemies or none before anyone sees them
+    static void Floor(bool seen, bool enemies, params int[] aitas)
     {
         string dir = Game.Start();
         foreach (int a in aitas) S.SetSwitch(5, a, true);
         S.SetSwitch(6, 1, seen);
         File.WriteAllText(Path.Combine(dir, "savegame.json"), "{}");
-        Game.Load("Scene01");
+        SceneManager.LoadScene("Scene01");
+        EngineHost.RunFrame();
+        if (!enemies) NoEnemies();
+        EngineHost.RunFrame();
         EngineHost.RunSeconds(0.3f);
     }
 
     [Fact]
     public void J12_Companions()
     {
-        Floor(true, 0, 1, 2, 3, 4);
-        NoEnemies();
+        Floor(true, false, 0, 1, 2, 3, 4);
         foreach (string w in Who) Scenes.Make(w + "0").transform.position = F(w).transform.position;
         var seen = Who.ToDictionary(w => w, w => new HashSet<int>());
         Game.Logged(() =>
@@ -68,8 +71,7 @@ public class CompanionTests
     [Fact]
     public void GroupCasualTalkAndInteract()
     {
-        Floor(true, 0, 1);
-        NoEnemies();
+        Floor(true, false, 0, 1);
         var cat = Game.Get<CatAita>("Aita0");
         var shirt = Game.Get<ShirtAita>("Aita1");
         cat.talkIntervalMin = cat.talkIntervalMax = 0.3f;
@@ -111,7 +113,7 @@ public class CompanionTests
     [Fact]
     public void OwnPartsWithAnEnemyNear()
     {
-        Floor(true, 0, 1, 2);
+        Floor(true, true, 0, 1, 2);
         var cat = Game.Get<CatAita>("Aita0");
         cat.chargeMinInterval = cat.chargeMaxInterval = 0.5f;
         Restart("Aita0");
@@ -124,12 +126,10 @@ public class CompanionTests
         F("Enemy0").transform.position = F("Aita2").transform.position + Vector3.right * 3f;
         F("Enemy1").transform.position = new Vector3(-5f, 1f, 0f);
         float catSpeed = 0f; bool jieClose = false, see = false, expression = false; int bullets = 0;
-        EngineHost.SetAxis("Horizontal", -1);
         Game.Logged(() =>
         {
             for (int f = 0; f < 300; f++)
             {
-                if (f == 150) EngineHost.SetAxis("Horizontal", 0);
                 EngineHost.RunFrame();
                 catSpeed = Mathf.Max(catSpeed, Agent("Aita0").speed);
                 jieClose |= f < 60 && Ani("Aita2").GetBool("isCloseToEnemy");
@@ -149,8 +149,7 @@ public class CompanionTests
     [Fact]
     public void LabDashesAndIdlesMaidHeals()
     {
-        Floor(true, 3, 4);
-        NoEnemies();
+        Floor(true, false, 3, 4);
         var lab = Game.Get<LabAita>("Aita3");
         lab.teleportMinInterval = lab.teleportMaxInterval = 0.5f;
         lab.idleMinInterval = lab.idleMaxInterval = 1.5f; lab.idleDuration = 0.5f;
@@ -160,7 +159,6 @@ public class CompanionTests
         var health = Game.Get<PlayerHealth>("Player");
         health.TakeDamage(50f);
         float labSpeed = 0f, heal = 0f; bool dash = false, back = false, chill = false, idle = false;
-        EngineHost.SetAxis("Horizontal", -1);
         Game.Logged(() =>
         {
             for (int f = 0; f < 125; f++)
@@ -183,7 +181,7 @@ public class CompanionTests
     [Fact]
     public void NoCsvWarnsAndKeepsWorking()
     {
-        Floor(true);
+        Floor(true, true);
         Game.Get<FollowerDialogueManager>("Aita0").dialogueCSV = null;
         Game.Get<AtaliAI>("Atali").dialogueCSV = null;
         Object.Instantiate(F("Aita0")).name = "Copy";
@@ -210,12 +208,12 @@ public class CompanionTests
     [Fact]
     public void FloorStartWithSavegame()
     {
-        Floor(false, 0, 2);
+        Floor(false, true, 0, 2);
         Assert.Equal("11100", Shown());
         Assert.True(S.GetSwitch(5, 1)); // this floor's aita joins
         Assert.True(F("CSVPanel").activeSelf);
 
-        Floor(true, 0, 2); // 6,1 on: nobody new
+        Floor(true, true, 0, 2); // 6,1 on: nobody new
         Assert.Equal("10100", Shown());
         Assert.False(S.GetSwitch(5, 1));
         Assert.False(F("CSVPanel").activeSelf);

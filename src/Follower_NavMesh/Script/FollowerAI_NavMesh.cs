@@ -56,7 +56,7 @@ public class FollowerAI_NavMesh : MonoBehaviour
 
     protected enum State
     {
-        Move, Follow, Skill, Talk, Interact, Idle
+        Move, Follow, Skill, Talk, Interact
     }
 
     protected virtual void Start()

@@ -60,7 +60,7 @@ public class MaidAita : FollowerAI_NavMesh
             yield return new WaitForSeconds(waitTime);
 
             if (isExecutingCustomBehavior ||
-                (currentState != FollowerAI_NavMesh.State.Idle &&
+                (currentState != FollowerAI_NavMesh.State.Move &&
                  currentState != FollowerAI_NavMesh.State.Follow) ||
                 currentState == FollowerAI_NavMesh.State.Skill ||
                 currentState == FollowerAI_NavMesh.State.Talk ||

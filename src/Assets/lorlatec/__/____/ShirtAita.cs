@@ -53,7 +53,7 @@ public class ShirtAita : FollowerAI_NavMesh
         }
 
         if (nearestEnemy == null) return;
-        if (currentState != FollowerAI_NavMesh.State.Idle && currentState != FollowerAI_NavMesh.State.Follow) return;
+        if (currentState != FollowerAI_NavMesh.State.Move && currentState != FollowerAI_NavMesh.State.Follow) return;
 
         targetEnemy = nearestEnemy;
         enemyActionState = EnemyActionState.Approaching;
@@ -63,7 +63,7 @@ public class ShirtAita : FollowerAI_NavMesh
 
         ani.SetBool("follow", true);
 
-        if (currentState == FollowerAI_NavMesh.State.Idle)
+        if (currentState == FollowerAI_NavMesh.State.Move)
         {
             agent.isStopped = false;
         }
@@ -156,7 +156,7 @@ public class ShirtAita : FollowerAI_NavMesh
             yield return new WaitForSeconds(waitTime);
 
             if (isExecutingCustomBehavior ||
-                (currentState != FollowerAI_NavMesh.State.Idle &&
+                (currentState != FollowerAI_NavMesh.State.Move &&
                  currentState != FollowerAI_NavMesh.State.Follow) ||
                 currentState == FollowerAI_NavMesh.State.Skill ||
                 currentState == FollowerAI_NavMesh.State.Talk ||
