@@ -34,43 +34,26 @@ public static partial class Scenes
         return bubble;
     }
 
-    public static void Scene01()
+    // The player of Scene01 and Boss: its movement with the joystick, health, skills with SkillManager
+    // and the object pool, pickup, teleport receiver and camera.
+    public static GameObject Player(Transform canvas, float x, float y)
     {
-        // ---------- UI ----------
-        GameObject canvas = UI("UICanvas");
-        Add<Canvas>(canvas);
-        Add<EventSystem>(Make("EventSystem"));
-        GameObject background = UI("JoystickBackground", canvas.transform);
+        GameObject background = UI("JoystickBackground", canvas);
         GameObject handle = UI("JoystickHandle", background.transform);
-        MainJoystick joystick = Add<MainJoystick>(UI("Joystick", canvas.transform));
+        MainJoystick joystick = Add<MainJoystick>(UI("Joystick", canvas));
         Set(joystick, "background", background.GetComponent<RectTransform>());
         Set(joystick, "handle", handle.GetComponent<RectTransform>());
-        ButtonAt("PauseButton", canvas.transform, 900f, 500f);
-
-        // ---------- managers of the floor ----------
         Add<SkillManager>(Make("SkillManager"));
         Add<ObjectPoolManager>(Make("ObjectPool"));
-        Add<AutoSaveManager>(Make("AutoSave"));
-        GameObject levelUpPanel = UI("LevelUpPanel", canvas.transform, false);
-        Button[] options = { ButtonAt("Option0", levelUpPanel.transform), ButtonAt("Option1", levelUpPanel.transform), ButtonAt("Option2", levelUpPanel.transform) };
-        GameObject levelObject = Make("PlayLevel");
-        UISkillUpgrade upgrade = Add<UISkillUpgrade>(levelObject, u => { u.panel = levelUpPanel; u.optionButtons = options; });
-        Add<PlayLevel>(levelObject, l =>
-        {
-            l.levelUpPanel = levelUpPanel;
-            l.uISkillUpgrade = upgrade;
-            l.expBar = Add<Image>(UI("ExpBar", canvas.transform));
-        });
 
-        // ---------- the player ----------
-        GameObject player = MakeAt("Player", 0f, 0f, null, true, "Player");
+        GameObject player = MakeAt("Player", x, y, null, true, "Player");
         Add<Rigidbody2D>(player);
         Add<CircleCollider2D>(player);
         SpriteRenderer playerSprite = Add<SpriteRenderer>(player);
         Animator playerAnimator = Add<Animator>(player);
         Add<MainMove>(player, m => { m.joystick = joystick; m.spriteRenderer = playerSprite; m.animator = playerAnimator; });
         PlayerHealth health = Add<PlayerHealth>(player);
-        Set(health, "fillImage", Add<Image>(UI("HealthFill", canvas.transform)));
+        Set(health, "fillImage", Add<Image>(UI("HealthFill", canvas)));
         Add<PlayerController>(player, p =>
         {
             p.sniperPrefab = SkillPrefab<SniperBullet>("SniperBullet", 0.2f);
@@ -87,8 +70,34 @@ public static partial class Scenes
         Add<ItemBoom>(blast);
         Add<PlayerPickup>(player, p => { p.ph = health; p.Boom = boom; p.parentTransform = player.transform; });
         Add<TeleportReceiver>(player);
-        Add<CameraMove>(MakeAt("Main Camera", 0f, 0f), c => { c.target = player.transform; c.offset = new Vector3(0f, 0f, -10f); });
+        Add<CameraMove>(MakeAt("Main Camera", x, y), c => { c.target = player.transform; c.offset = new Vector3(0f, 0f, -10f); });
         Add<Camera>(GameObject.Find("Main Camera"));
+        return player;
+    }
+
+    public static void Scene01()
+    {
+        // ---------- UI ----------
+        GameObject canvas = UI("UICanvas");
+        Add<Canvas>(canvas);
+        Add<EventSystem>(Make("EventSystem"));
+        ButtonAt("PauseButton", canvas.transform, 900f, 500f);
+
+        // ---------- managers of the floor ----------
+        Add<AutoSaveManager>(Make("AutoSave"));
+        GameObject levelUpPanel = UI("LevelUpPanel", canvas.transform, false);
+        Button[] options = { ButtonAt("Option0", levelUpPanel.transform), ButtonAt("Option1", levelUpPanel.transform), ButtonAt("Option2", levelUpPanel.transform) };
+        GameObject levelObject = Make("PlayLevel");
+        UISkillUpgrade upgrade = Add<UISkillUpgrade>(levelObject, u => { u.panel = levelUpPanel; u.optionButtons = options; });
+        Add<PlayLevel>(levelObject, l =>
+        {
+            l.levelUpPanel = levelUpPanel;
+            l.uISkillUpgrade = upgrade;
+            l.expBar = Add<Image>(UI("ExpBar", canvas.transform));
+        });
+
+        // ---------- the player ----------
+        GameObject player = Player(canvas.transform, 0f, 0f);
 
         // ---------- enemies and their drops ----------
         GameObject exp = ItemPrefab("ExpItem", ItemPickup.ItemType.Experience, 10);

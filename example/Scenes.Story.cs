@@ -8,13 +8,7 @@ public static partial class Scenes
     // Boss: the player, the boss with its bullet prefab, move area, laser and slider, BossEnter and the CSV panel.
     public static void Boss()
     {
-        GameObject player = MakeAt("Player", 0f, -4f, tag: "Player");
-        Add<Rigidbody2D>(player);
-        Add<CircleCollider2D>(player, c => c.radius = 0.5f);
-        Add<SpriteRenderer>(player);
-        Add<Animator>(player);
-        Add<SkillManager>(player);
-        Set(Add<PlayerHealth>(player), "fillImage", Add<Image>(UI("PlayerHealthFill")));
+        GameObject player = Player(null, 0f, -4f);
 
         GameObject panel = UI("CSVPanel", active: false);
         CSVPlayer csv = Add<CSVPlayer>(panel, p =>
