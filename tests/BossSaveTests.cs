@@ -35,6 +35,19 @@ public class BossSaveTests
         Object.Destroy(shot);
     }
 
+    // A beam skill held on the boss for 0.9 s: the damage it took.
+    static float Beam<T>(BossController boss) where T : MonoBehaviour
+    {
+        var beam = new GameObject("Beam");
+        beam.transform.SetParent(boss.transform, false);
+        Scenes.Add<CircleCollider2D>(beam, c => { c.radius = 0.2f; c.isTrigger = true; });
+        float before = boss.currentHealth;
+        Scenes.Add<T>(beam);
+        EngineHost.RunSeconds(0.9f);
+        Object.Destroy(beam);
+        return before - boss.currentHealth;
+    }
+
     static PlayerHealth Tough()
     {
         PlayerHealth ph = Game.Get<PlayerHealth>("Player");
@@ -60,6 +73,10 @@ public class BossSaveTests
         BossController boss = Game.Get<BossController>("Boss");
         Slider slider = Game.Get<Slider>("BossHealth");
         Assert.True(boss.currentHealth < boss.maxHealth && slider.value < 1f);   // the player's own sniper hits it
+        SkillManager.Instance.items[0].level = 0;
+        EngineHost.RunSeconds(2.1f);                                             // its last shot gone
+        Assert.InRange(Beam<Laser>(boss), 15f, 25f);                             // 20 a second, not 20 a tick
+        Assert.InRange(Beam<Vortex>(boss), 10f, 15f);                            // 15 a second, for its 0.66 s
         Hit(boss, boss.maxHealth / 4);
         Assert.Equal(0.75f, slider.value, 3);
         for (int i = 0; i < 4; i++) SceneSwitchManager.Instance.SetSwitch(5, i, true);   // 4 aitas: not over 4

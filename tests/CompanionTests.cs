@@ -42,6 +42,7 @@ public class CompanionTests
     {
         Floor(true, false, 0, 1, 2, 3, 4);
         foreach (string w in Who) Scenes.Make(w + "0").transform.position = F(w).transform.position;
+        for (int i = 0; i < 5; i++) Game.Get<FollowerDialogueManager>("Aita" + i).skillDialogueRows = new[] { 2, 3 }; // row 1, the header, says nothing
         var seen = Who.ToDictionary(w => w, w => new HashSet<int>());
         Game.Logged(() =>
         {
@@ -176,6 +177,73 @@ public class CompanionTests
         Assert.True(dash && back && chill && idle);
         Assert.Equal(20f, labSpeed); // the dash: x10 speed
         Assert.True(heal >= 20f); // healAmount at once
+    }
+
+    // How often each busy() turns on in `seconds`.
+    static int[] Edges(System.Func<bool>[] busy, float seconds)
+    {
+        int[] n = new int[busy.Length];
+        bool[] was = busy.Select(b => b()).ToArray();
+        for (float t = 0f; t < seconds; t += EngineHost.FrameTime)
+        {
+            EngineHost.RunFrame();
+            for (int i = 0; i < busy.Length; i++) { bool now = busy[i](); if (now && !was[i]) n[i]++; was[i] = now; }
+        }
+        return n;
+    }
+
+    // A spawned aita whose script is then disabled and enabled runs its own routine once (each second, busy
+    // half a second; Cat's charge 1.5 s); deactivated while busy, it takes the routine up again.
+    // Shirt gives up an enemy that dies while she walks to it.
+    [Fact]
+    public void OwnRoutineRunsOnceAndResumes_ShirtDropsADeadTarget()
+    {
+        foreach (int[] aitas in new[] { new[] { 1, 3, 4 }, new[] { 0 } })
+        {
+            Floor(true, aitas[0] == 0, aitas);
+            var copies = new List<GameObject>();
+            var busy = new List<System.Func<bool>>();
+            foreach (int i in aitas)
+            {
+                var ai = Game.Get<FollowerAI_NavMesh>("Aita" + i);
+                ai.skillCooldown = ai.talkIntervalMin = ai.talkIntervalMax = 1000f;
+                if (ai is CatAita cat) cat.chargeMinInterval = cat.chargeMaxInterval = 1f;
+                if (ai is ShirtAita shirt) { shirt.idleMinInterval = shirt.idleMaxInterval = 1f; shirt.idleDuration = 0.5f; }
+                if (ai is LabAita lab) { lab.idleMinInterval = lab.idleMaxInterval = 1f; lab.idleDuration = 0.5f; lab.teleportMinInterval = lab.teleportMaxInterval = 1000f; }
+                if (ai is MaidAita maid) { maid.idleMinInterval = maid.idleMaxInterval = 1f; maid.idleDuration = 0.5f; }
+                GameObject copy = Object.Instantiate(ai.gameObject);
+                EngineHost.RunFrame();
+                var script = copy.GetComponent<FollowerAI_NavMesh>();
+                script.enabled = false; script.enabled = true;
+                Animator ani = copy.GetComponent<Animator>();
+                NavMeshAgent agent = copy.GetComponent<NavMeshAgent>();
+                copies.Add(copy);
+                busy.Add(i == 0 ? () => agent.speed > 5f : i == 4 ? () => ani.GetBool("isIdle") : () => ani.GetBool("chill"));
+            }
+            float window = aitas[0] == 0 ? 3.3f : 2.3f;
+            Game.Logged(() =>
+            {
+                Assert.All(Edges(busy.ToArray(), window), n => Assert.Equal(1, n));
+                for (int k = 0; k < copies.Count; k++)
+                {
+                    Until(busy[k]);
+                    Assert.True(busy[k]());
+                    copies[k].SetActive(false);
+                    copies[k].SetActive(true);
+                    Assert.Equal(1, Edges(new[] { busy[k] }, window)[0]);
+                }
+            });
+            if (aitas[0] == 0) continue;
+            var foe = new GameObject("Foe") { layer = Scenes.EnemyLayer };
+            Scenes.Add<CircleCollider2D>(foe);
+            foe.transform.position = copies[0].transform.position + Vector3.right * 8f;
+            Animator shirtAni = copies[0].GetComponent<Animator>();
+            Until(() => shirtAni.GetBool("follow"));
+            Assert.True(shirtAni.GetBool("follow"));
+            Object.Destroy(foe);
+            EngineHost.RunSeconds(0.1f);
+            Assert.False(shirtAni.GetBool("follow"));
+        }
     }
 
     [Fact]

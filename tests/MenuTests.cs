@@ -34,6 +34,13 @@ public class MenuTests
         Assert.Equal(new[] { "スタート", "設定" }, new[] { Text("MenuText0"), Text("MenuText1") });
         Send("VolumeControl", "PanelShow");
         Assert.Equal(new[] { "スタート", "設定" }, new[] { Text("TitleText0"), Text("TitleText1") });
+
+        var quoted = new TextAsset("\"你好,世界\",\"Hello, world\",\"こんにちは、世界\"");   // a quoted cell holds a comma
+        Text one = Scenes.Label("Quoted0", null), all = Scenes.Label("Quoted1", null);
+        Enabled<LanguageSet>(s => { s.csvFile = quoted; s.targetTexts = new[] { one }; });
+        Enabled<LanguageSets>(s => { s.Panel = s.gameObject; s.csvFile = quoted; s.targetTexts = new[] { all }; });
+        EngineHost.RunFrame();
+        Assert.Equal(new[] { "こんにちは、世界", "こんにちは、世界" }, new[] { one.text, all.text });
     }
 
     [Fact]

@@ -123,6 +123,10 @@ public class MissionTests
         Assert.False(csv.gameObject.activeSelf);
         Assert.True(On("CountdownPanel"));
 
+        csv.csvFile = new TextAsset(",1,0,\"你好,世界\",\"Hello, world\",x");   // a quoted cell holds a comma
+        csv.gameObject.SetActive(true);
+        Assert.Equal(new[] { "你好,世界" }, Lines(1));
+
         csv.csvFile = null;
         Assert.Contains("CSV文件未设置", Game.Logged(() => csv.gameObject.SetActive(true)));
     }
@@ -179,6 +183,7 @@ public class MissionTests
         EngineHost.RunFrame();
         Assert.Equal("CGgame", SceneManager.GetActiveScene().name);
         Assert.Equal(1, EndsTrance.CGnumber);
+        Assert.Equal(2, EndsTrance.CGTranceNumber);        // after the CG: the next floor
         Assert.True(On("CG1"));
     }
 

@@ -105,9 +105,14 @@ public class TeleportDefenceTests
 
         Game.Start("Scene01");
         SkipIntro();
-        Game.Get<DefenceArea>("DefenceArea").destroyOnTrigger = true;
+        area = Game.Get<DefenceArea>("DefenceArea");
+        area.destroyOnTrigger = true;
+        area.timerDuration = 1f;
         At("Player", 12f, -12f);
         Assert.True(Game.Find("DefencePanel").activeSelf);
+        EngineHost.RunSeconds(1.1f);                       // the countdown still ends, then the area goes
+        Assert.True(Game.Find("DemoEndPanel").activeSelf);
+        Assert.False(Game.Find("DefencePanel").activeSelf);
         Assert.Null(Game.Find("DefenceArea"));
     }
 

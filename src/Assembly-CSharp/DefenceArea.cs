@@ -33,8 +33,6 @@ public class DefenceArea : MonoBehaviour
             if (optionPanel != null) optionPanel.SetActive(true);
 
             StartTimer();
-
-            if (destroyOnTrigger) Destroy(gameObject);
         }
     }
 
@@ -69,6 +67,8 @@ public class DefenceArea : MonoBehaviour
         }
 
         timerCoroutine = null;
+
+        if (destroyOnTrigger) Destroy(gameObject);
     }
 
     private void CancelTimer()

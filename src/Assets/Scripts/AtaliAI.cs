@@ -189,8 +189,9 @@ public class AtaliAI : MonoBehaviour
 
     void SwitchToState(State newState)
     {
-        if (currentState == State.Talk)
-            HideTalkBubble();
+        HideTalkBubble(); // 技能、返回的台词也随状态结束
+        if (currentState == State.Follow)
+            agent.isStopped = true; // 离开跟随：导航不再驱动
 
         currentState = newState;
         switch (newState)
@@ -320,7 +321,9 @@ public class AtaliAI : MonoBehaviour
     public void ForceTalk(string message, float duration)
     {
         if (currentState == State.Skill) return;
+        isInGroupDialogue = true; // 应答方不再发起自己的成组对话
         SwitchToState(State.Talk);
+        isInGroupDialogue = false;
         ShowTalk(message);
         stateTimer = duration;
     }

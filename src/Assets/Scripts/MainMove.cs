@@ -12,7 +12,7 @@ public class MainMove : MonoBehaviour
 
     void Awake()
     {
-        animator = animator.GetComponent<Animator>();
+        animator = animator != null ? animator.GetComponent<Animator>() : GetComponent<Animator>();
         rb = GetComponent<Rigidbody2D>();
         if (rb == null)
         {

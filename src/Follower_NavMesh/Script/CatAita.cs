@@ -18,13 +18,16 @@ public class CatAita : FollowerAI_NavMesh
         base.Start();
         ani = GetComponent<Animator>();
         originalSpeed = normalSpeed;
+        if (chargeCoroutine != null) StopCoroutine(chargeCoroutine); // OnEnable 已启动过
         chargeCoroutine = StartCoroutine(ChargeRoutine());
     }
     private void OnEnable()
     {
+        isExecutingCustomBehavior = false; // 停用时被打断的冲锋
         base.Start();
         ani = GetComponent<Animator>();
         originalSpeed = normalSpeed;
+        if (chargeCoroutine != null) StopCoroutine(chargeCoroutine);
         chargeCoroutine = StartCoroutine(ChargeRoutine());
     }
 

@@ -161,7 +161,9 @@ public class FollowerDialogueManager : MonoBehaviour
     {
         if (ownerAI != null)
         {
+            isInGroupDialogue = true; // 应答方不再发起自己的成组对话
             ownerAI.ForceEnterTalk(message, duration);
+            isInGroupDialogue = false;
         }
     }
     public void HideTalkBubble()

@@ -27,6 +27,8 @@ public class LabAita : FollowerAI_NavMesh
         base.Start();
         ani = ani.GetComponent<Animator>();
         originalSpeed = normalSpeed;
+        if (teleportCoroutine != null) StopCoroutine(teleportCoroutine); // OnEnable 已启动过
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine);
         teleportCoroutine = StartCoroutine(TeleportRoutine());
         idleCoroutine = StartCoroutine(IdleRoutine());
     }
@@ -35,6 +37,17 @@ public class LabAita : FollowerAI_NavMesh
     {
         ani = ani.GetComponent<Animator>();
         originalSpeed = normalSpeed;
+        // 停用时被打断的传送/待机：复原标记、导航与动画
+        if (isExecutingCustomBehavior)
+        {
+            isExecutingCustomBehavior = false;
+            agent.isStopped = false;
+            agent.speed = normalSpeed;
+            ani.SetBool("istelportiong", false);
+            ani.SetBool("chill", false);
+        }
+        if (teleportCoroutine != null) StopCoroutine(teleportCoroutine);
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine);
         teleportCoroutine = StartCoroutine(TeleportRoutine());
         idleCoroutine = StartCoroutine(IdleRoutine());
     }

@@ -80,7 +80,7 @@ public class Laser : MonoBehaviour
                     BossController boss = results[i].GetComponent<BossController>();
                     if (boss != null)
                     {
-                        boss.TakeDamage(damagePerSecond);
+                        boss.TakeDamage(damagePerSecond * damageInterval);
                     }
                 }
             }

@@ -58,7 +58,7 @@ public class Vortex : MonoBehaviour
                     BossController boss = results[i].GetComponent<BossController>();
                     if (boss != null)
                     {
-                        boss.TakeDamage(damagePerSecond);
+                        boss.TakeDamage(damagePerSecond * damageInterval);
                     }
                 }
             }

@@ -102,7 +102,7 @@ public class EndsTrance : MonoBehaviour
     {
         CGinBool = true;
         CGnumber = CGnumbers;
-        CGTranceNumber = CGnumbers;
+        CGTranceNumber = CGTranceNumbers;
         CSVPanel.SetActive(true);
     }
 }

@@ -89,7 +89,7 @@ public class CSVPlayer : MonoBehaviour
             if (string.IsNullOrWhiteSpace(line))
                 continue;
 
-            string[] cols = line.Split(',');
+            string[] cols = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"); // 引号内的逗号不分列
             if (cols.Length <= columnIndex)
                 continue;
 

@@ -42,6 +42,7 @@ public class MaidAita : FollowerAI_NavMesh
             Debug.LogError("MaidAita: 主角身上没有找到 PlayerHealth 组件！");
         }
 
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine); // OnEnable 已启动过
         idleCoroutine = StartCoroutine(IdleRoutine());
     }
 
@@ -49,6 +50,14 @@ public class MaidAita : FollowerAI_NavMesh
     {
         ani = GetComponent<Animator>();
         playerHealth = player.GetComponent<PlayerHealth>();
+        // 停用时被打断的待机：复原标记、导航与动画
+        if (isExecutingCustomBehavior)
+        {
+            isExecutingCustomBehavior = false;
+            agent.isStopped = false;
+            ani.SetBool(idleAnimBool, false);
+        }
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine);
         idleCoroutine = StartCoroutine(IdleRoutine());
     }
 

@@ -34,13 +34,19 @@ public class ShirtAita : FollowerAI_NavMesh
     {
         base.Start();
         ani = ani.GetComponent<Animator>();
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine); // OnEnable 已启动过
         idleCoroutine = StartCoroutine(IdleRoutine());
     }
 
     void OnEnable()
     {
+        // 停用时被打断的待机/靠近：复原标记与动画
+        isExecutingCustomBehavior = false;
+        enemyActionState = EnemyActionState.None;
         base.Start();
         ani = ani.GetComponent<Animator>();
+        aniCon();
+        if (idleCoroutine != null) StopCoroutine(idleCoroutine);
         idleCoroutine = StartCoroutine(IdleRoutine());
     }
 
@@ -74,6 +80,11 @@ public class ShirtAita : FollowerAI_NavMesh
         switch (enemyActionState)
         {
             case EnemyActionState.Approaching:
+                if (targetEnemy == null) // 目标敌人已被消灭
+                {
+                    EndEnemyAction();
+                    break;
+                }
                 agent.SetDestination(targetEnemy.position);
                 if (Vector3.Distance(transform.position, targetEnemy.position) <= approachDistance)
                 {

@@ -50,7 +50,7 @@ public class LanguageSet : MonoBehaviour
             if (string.IsNullOrEmpty(line))
                 continue;
 
-            string[] cells = line.Split(',');
+            string[] cells = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"); // 引号内的逗号不分列
             for (int j = 0; j < cells.Length; j++)
             {
                 cells[j] = cells[j].Trim().Trim('"');

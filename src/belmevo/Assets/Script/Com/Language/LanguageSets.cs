@@ -61,7 +61,7 @@ public int defaultLanguageIndex = 0;
             if (string.IsNullOrEmpty(line))
                 continue;
 
-            string[] cells = line.Split(',');
+            string[] cells = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)"); // 引号内的逗号不分列
             for (int j = 0; j < cells.Length; j++)
             {
                 cells[j] = cells[j].Trim().Trim('"');
