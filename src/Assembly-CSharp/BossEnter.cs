@@ -15,7 +15,7 @@ public class BossEnter : MonoBehaviour
     private void OnEnable()
     {
         CSVcheck();
-        StartCoroutine(PointsCount());
+        StartCoroutine(ShowEnterObjectsAfterDelay());
     }
 
     private void CSVcheck()
@@ -60,7 +60,7 @@ public class BossEnter : MonoBehaviour
         CSVPanel.SetActive(true);
     }
 
-    private IEnumerator PointsCount()
+    private IEnumerator ShowEnterObjectsAfterDelay()
     {
         yield return new WaitForSeconds(destorytime);
         foreach (GameObject o in EnterObjects)

@@ -6,9 +6,9 @@ public class AutoDestory : MonoBehaviour
     public float destorytime = 3f;
     void Start()
     {
-        StartCoroutine(PointsCount());
+        StartCoroutine(DestroyAfterDelay());
     }
-    IEnumerator PointsCount()
+    IEnumerator DestroyAfterDelay()
     {
         yield return new WaitForSeconds(destorytime);
         Destroy(this.gameObject);

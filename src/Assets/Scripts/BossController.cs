@@ -127,9 +127,9 @@ public class BossController : MonoBehaviour
         else cSVPlayer.csvFile = csvFile[1];
         CSVPanel.SetActive(true);
 
-        StartCoroutine(PointsCount());
+        StartCoroutine(LoadEndingCGAfterDelay());
     }
-    IEnumerator PointsCount()
+    IEnumerator LoadEndingCGAfterDelay()
     {
         yield return new WaitForSeconds(1f);
         int totalCount = 0;

@@ -24,7 +24,7 @@ public class ContectsSpawer : MonoBehaviour
     private Coroutine spawnCoroutine;   // 协程引用，用于停止生成
 
     public static bool OnContects = false;   // 是否激活生成
-    public static int Sound;
+    public static int LastUsedRowIndex;
     public static int LastUsedFileIndex;   // 存储最后实际使用的文件索引（供外部查询）
     public AudioClip pickupSound;
 
@@ -118,7 +118,7 @@ public class ContectsSpawer : MonoBehaviour
         int rowIndex = Random.Range(0, data.Count);
 
         // 保存本次随机到的行索引，以及本次使用的文件索引
-        Sound = rowIndex;
+        LastUsedRowIndex = rowIndex;
         LastUsedFileIndex = idxToUse;
 
         return data[rowIndex][targetColumnIndex];

@@ -107,13 +107,13 @@ public class GameSettingsManager : MonoBehaviour
         return currentData.customBools[index];
     }
 
-    public void SetExtraBool(bool value)
+    public void SetSafeMode(bool value)
     {
         if (currentData.SafeMode == value) return;
         currentData.SafeMode = value;
         Save();
     }
-    public bool GetExtraBool()
+    public bool GetSafeMode()
     {
         return currentData.SafeMode;
     }

@@ -5,10 +5,10 @@ public class EndCannot : MonoBehaviour
 {
     private void OnEnable()
     {
-        StartCoroutine(ActivateAfterDelay(1.5f)); // 延迟 1.5 秒后隐藏
+        StartCoroutine(HideAfterDelay(1.5f)); // 延迟 1.5 秒后隐藏
     }
 
-    private IEnumerator ActivateAfterDelay(float delay)
+    private IEnumerator HideAfterDelay(float delay)
     {
         yield return new WaitForSeconds(delay);
         gameObject.SetActive(false);

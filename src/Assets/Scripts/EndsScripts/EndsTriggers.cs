@@ -32,10 +32,10 @@ public class EndsTriggers : MonoBehaviour
     private IEnumerator ActivateAfterDelay(float delay)
     {
         yield return new WaitForSeconds(delay);
-        changedP();
+        RefreshDisplay();
     }
 
-    private void changedP()
+    private void RefreshDisplay()
     {
         if (MissionTimer.Counts > 4)
         {
@@ -90,7 +90,7 @@ public class EndsTriggers : MonoBehaviour
         {
             GameSettingsManager.Instance.SetCustomBool(25+floors, true);
             cSVPlayer.csvFile = csvFile;
-            changedP();
+            RefreshDisplay();
             panelToShow.SetActive(true);
         }
     }
@@ -100,7 +100,7 @@ public class EndsTriggers : MonoBehaviour
         if (other.CompareTag(playerTag) && panelToShow != null)
         {
             panelToShow.SetActive(false);
-            changedP();
+            RefreshDisplay();
         }
     }
 }

@@ -50,7 +50,7 @@ public class MissionTimer : MonoBehaviour
         TriggerEnters.SetActive(true);
         
         EndSets();
-        StartCoroutine(PointsCount());
+        StartCoroutine(RefreshCountsAfterDelay());
     }
     void OnEnable()
     {
@@ -114,7 +114,7 @@ public class MissionTimer : MonoBehaviour
         }
     }
 
-    private IEnumerator PointsCount()
+    private IEnumerator RefreshCountsAfterDelay()
     {
         yield return new WaitForSeconds(1);
         EndSets();

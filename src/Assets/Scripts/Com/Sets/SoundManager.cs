@@ -42,12 +42,12 @@ public class SoundManager : MonoBehaviour
         {
             bool currentFullscreen = GameSettingsManager.Instance.GetFullscreen();
             IsFull.SetActive(currentFullscreen);
-            bool currentExtraBool = GameSettingsManager.Instance.GetExtraBool();
-            SafeMode.SetActive(currentExtraBool);
+            bool safeMode = GameSettingsManager.Instance.GetSafeMode();
+            SafeMode.SetActive(safeMode);
             GameObject coverObj1 = FindInactiveObjectByName("Cover");
             if (coverObj1 != null)
             {
-                coverObj1.SetActive(currentExtraBool);
+                coverObj1.SetActive(safeMode);
             }
         }
     }
@@ -79,21 +79,21 @@ public class SoundManager : MonoBehaviour
     }
     public void IsSafe()
     {
-        if (GameSettingsManager.Instance.GetExtraBool() == true)
+        if (GameSettingsManager.Instance.GetSafeMode() == true)
         {
-            GameSettingsManager.Instance.SetExtraBool(false);
+            GameSettingsManager.Instance.SetSafeMode(false);
 
         }
         else
         {
-            GameSettingsManager.Instance.SetExtraBool(true);
+            GameSettingsManager.Instance.SetSafeMode(true);
         }
-        bool currentExtraBool = GameSettingsManager.Instance.GetExtraBool();
-        SafeMode.SetActive(currentExtraBool);
+        bool safeMode = GameSettingsManager.Instance.GetSafeMode();
+        SafeMode.SetActive(safeMode);
         GameObject coverObj = FindInactiveObjectByName("Cover");
         if (coverObj != null)
         {
-            coverObj.SetActive(currentExtraBool);
+            coverObj.SetActive(safeMode);
         }
 
     }

@@ -13,7 +13,7 @@ public class SoundTrigger : MonoBehaviour
     void Start()
     {
         int fileIndex = ContectsSpawer.LastUsedFileIndex;  
-        int rowIndex = ContectsSpawer.Sound;              
+        int rowIndex = ContectsSpawer.LastUsedRowIndex;              
         if(HasMuti == true)
         {
             AudioClip[] clips = null;
