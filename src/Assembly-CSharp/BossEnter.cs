@@ -21,29 +21,23 @@ public class BossEnter : MonoBehaviour
     private void CSVcheck()
     {
         int CSVcount = 0;
-        bool IsLock0 = SceneSwitchManager.Instance.GetSwitch(5 , 0);
-        bool IsLock1 = SceneSwitchManager.Instance.GetSwitch(5, 1);
-        bool IsLock2 = SceneSwitchManager.Instance.GetSwitch(5, 2);
-        bool IsLock3 = SceneSwitchManager.Instance.GetSwitch(5, 3);
-        bool IsLock4 = SceneSwitchManager.Instance.GetSwitch(5, 4);
-
-        if (IsLock0)
+        if (SceneSwitchManager.Instance.GetSwitch(5, 0))
         {
             CSVcount++;
         }
-        if (IsLock1)
+        if (SceneSwitchManager.Instance.GetSwitch(5, 1))
         {
             CSVcount++;
         }
-        if (IsLock2)
+        if (SceneSwitchManager.Instance.GetSwitch(5, 2))
         {
             CSVcount++;
         }
-        if (IsLock3)
+        if (SceneSwitchManager.Instance.GetSwitch(5, 3))
         {
             CSVcount++;
         }
-        if (IsLock4)
+        if (SceneSwitchManager.Instance.GetSwitch(5, 4))
         {
             CSVcount++;
         }

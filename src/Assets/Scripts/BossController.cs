@@ -87,7 +87,7 @@ public class BossController : MonoBehaviour
     {
         if (healthSlider != null)
         {
-            healthSlider.value = (float)currentHealth / maxHealth;
+            healthSlider.value = currentHealth / maxHealth;
         }
     }
 
@@ -108,17 +108,11 @@ public class BossController : MonoBehaviour
 
 
         int totalCount = 0;
-        bool s1 = SceneSwitchManager.Instance.GetSwitch(5, 0);
-        bool s2 = SceneSwitchManager.Instance.GetSwitch(5, 1);
-        bool s3 = SceneSwitchManager.Instance.GetSwitch(5, 2);
-        bool s4 = SceneSwitchManager.Instance.GetSwitch(5, 3);
-        bool s5 = SceneSwitchManager.Instance.GetSwitch(5, 4);
-
-        if (s1) totalCount++;
-        if (s2) totalCount++;
-        if (s3) totalCount++;
-        if (s4) totalCount++;
-        if (s5) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 0)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 1)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 2)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 3)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 4)) totalCount++;
 
         if (totalCount > 4)
         {
@@ -133,17 +127,11 @@ public class BossController : MonoBehaviour
     {
         yield return new WaitForSeconds(1f);
         int totalCount = 0;
-        bool s1 = SceneSwitchManager.Instance.GetSwitch(5, 0);
-        bool s2 = SceneSwitchManager.Instance.GetSwitch(5, 1);
-        bool s3 = SceneSwitchManager.Instance.GetSwitch(5, 2);
-        bool s4 = SceneSwitchManager.Instance.GetSwitch(5, 3);
-        bool s5 = SceneSwitchManager.Instance.GetSwitch(5, 4);
-
-        if (s1) totalCount++;
-        if (s2) totalCount++;
-        if (s3) totalCount++;
-        if (s4) totalCount++;
-        if (s5) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 0)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 1)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 2)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 3)) totalCount++;
+        if (SceneSwitchManager.Instance.GetSwitch(5, 4)) totalCount++;
 
         if (totalCount > 4)
         {
@@ -412,7 +400,7 @@ public class StraightBullet : MonoBehaviour
             PlayerHealth playerHealth = other.GetComponent<PlayerHealth>();
             if (playerHealth != null)
             {
-                playerHealth.TakeDamage((int)damage);
+                playerHealth.TakeDamage(damage);
             }
             Destroy(gameObject);
         }

@@ -162,8 +162,7 @@ public class ContectsSpawer : MonoBehaviour
         // corners 顺序：左下、左上、右上、右下（世界坐标）
         float randomX = Random.Range(corners[0].x, corners[2].x);
         float randomY = Random.Range(corners[0].y, corners[2].y);
-        Vector3 randomPos = new Vector3(randomX, randomY, corners[0].z);
-        return randomPos;
+        return new Vector3(randomX, randomY, corners[0].z);
     }
 
     /// <summary>

@@ -28,18 +28,13 @@ public class FloorStarts : MonoBehaviour
         string path = Path.Combine(Application.persistentDataPath, "savegame.json");
         if (File.Exists(path))
         {
-            bool SEcheck = SceneSwitchManager.Instance.GetSwitch(6, floor);
-            bool bool1 = SceneSwitchManager.Instance.GetSwitch(5, 0);
-            bool bool2 = SceneSwitchManager.Instance.GetSwitch(5, 1);
-            bool bool3 = SceneSwitchManager.Instance.GetSwitch(5, 2);
-            bool bool4 = SceneSwitchManager.Instance.GetSwitch(5, 3);
-            bool bool5 = SceneSwitchManager.Instance.GetSwitch(5, 4);
-            aitas[0].SetActive(bool1);
-            aitas[1].SetActive(bool2);
-            aitas[2].SetActive(bool3);
-            aitas[3].SetActive(bool4);
-            aitas[4].SetActive(bool5);
-            if (SEcheck == false)
+            bool talkSeen = SceneSwitchManager.Instance.GetSwitch(6, floor);
+            aitas[0].SetActive(SceneSwitchManager.Instance.GetSwitch(5, 0));
+            aitas[1].SetActive(SceneSwitchManager.Instance.GetSwitch(5, 1));
+            aitas[2].SetActive(SceneSwitchManager.Instance.GetSwitch(5, 2));
+            aitas[3].SetActive(SceneSwitchManager.Instance.GetSwitch(5, 3));
+            aitas[4].SetActive(SceneSwitchManager.Instance.GetSwitch(5, 4));
+            if (talkSeen == false)
             {
                 SceneSwitchManager.Instance.SetSwitch(5, floor, true);
                 TalkSets.SetActive(true);
