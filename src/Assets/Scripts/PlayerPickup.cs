@@ -110,7 +110,7 @@ public class PlayerPickup : MonoBehaviour
 
     public void PickerUper()//触发携带道具
     {
-        StartCoroutine(DoActionForOneSecond());
+        StartCoroutine(WidenPickupRadiusForOneSecond());
     }
 
     public void PickerBoom()//触发炸弹道具
@@ -118,7 +118,7 @@ public class PlayerPickup : MonoBehaviour
         Boom.SetTrigger("Boom");
     }
 
-    IEnumerator DoActionForOneSecond()
+    IEnumerator WidenPickupRadiusForOneSecond()
     {
         float startTime = Time.time;
         while (Time.time - startTime < 1f)

@@ -6,7 +6,7 @@ public class SniperBullet : MonoBehaviour
     // 伤害和速度参数可开放通过 Inspector 设置
     public float damage = 10f;
     public float speed = 10f;
-    bool news = false;
+    bool hasAimed = false;
     public float lifetime = 2f;
     private Vector2 direction;
     private Coroutine lifeCoroutine;
@@ -34,7 +34,7 @@ public class SniperBullet : MonoBehaviour
     {
         if (lifeCoroutine != null)
             StopCoroutine(lifeCoroutine);
-        news = false;
+        hasAimed = false;
     }
 
     IEnumerator AutoReturn()
@@ -50,9 +50,9 @@ public class SniperBullet : MonoBehaviour
     }
     void Update()
     {
-        if (!news)
+        if (!hasAimed)
         {
-            news = true;
+            hasAimed = true;
             // 首次更新时重新检测最近的敌人
             Transform nearestEnemy = EnemyUtility.GetNearestEnemy(transform.position);
             // 更新方向：若找到敌人则指向敌人，否则使用 Vector2.right

@@ -49,13 +49,13 @@ public class MissionTimer : MonoBehaviour
         PanelAni.SetBool("ＣＧ",false);
         TriggerEnters.SetActive(true);
         
-        EndSets();
-        StartCoroutine(RefreshCountsAfterDelay());
+        RefreshDoneCount();
+        StartCoroutine(RefreshDoneCountAfterDelay());
     }
     void OnEnable()
     {
         AutoSaveManager.CanSave = false;
-        EndSets();
+        RefreshDoneCount();
     }
 
     // 启动倒计时（供外部调用，例如按钮的 OnClick 事件）
@@ -114,10 +114,10 @@ public class MissionTimer : MonoBehaviour
         }
     }
 
-    private IEnumerator RefreshCountsAfterDelay()
+    private IEnumerator RefreshDoneCountAfterDelay()
     {
         yield return new WaitForSeconds(1);
-        EndSets();
+        RefreshDoneCount();
 
     }
     private IEnumerator CountdownCoroutine()
@@ -162,9 +162,9 @@ public class MissionTimer : MonoBehaviour
         MissionNum[MissionTriggerEnter.TriggerNum].SetActive(true);
         Aita[MissionOpen.AitaNumber].SetActive(true);
         PublicGeners.SetActive(true);
-        EndSets();
+        RefreshDoneCount();
     }
-    private void EndSets()
+    private void RefreshDoneCount()
     {
         int a = 0;
           act0 = SceneSwitchManager.Instance.GetSwitch(floors, 0);
