@@ -1,4 +1,4 @@
-// J14 Mission and J15 Floor end on Scene01: MissionTriggerEnter, MissionOpen, CSVPlayer, MissionTimer,
+// J14 Mission and J15 Floor end on Scene01 (on to Scene02 after its CG): MissionTriggerEnter, MissionOpen, CSVPlayer, MissionTimer,
 // ContectsSpawer, EndsTriggers, EndsTrance, EndCannot.
 using System.Collections.Generic;
 using System.IO;
@@ -185,6 +185,11 @@ public class MissionTests
         Assert.Equal(1, EndsTrance.CGnumber);
         Assert.Equal(2, EndsTrance.CGTranceNumber);        // after the CG: the next floor
         Assert.True(On("CG1"));
+
+        for (int i = 0; i < 8; i++) { EngineHost.Click(); EngineHost.RunFrame(); }   // through the CG to its end
+        EngineHost.RunSeconds(0.1f);
+        Assert.Equal("Scene02", SceneManager.GetActiveScene().name);
+        Assert.Equal(Game.Find("TeleportPoint").transform.position, Game.Find("Player").transform.position);
     }
 
     [Fact]
